@@ -1,0 +1,5 @@
+namespace DHI.Discharge.Engine
+{
+  /// describes the filetype of 2DmodelResults.
+  public enum TwoDType { dfs2,dfsu,none,error};
+}
