@@ -68,7 +68,7 @@ namespace DHI.Discharge.Engine
 
                 // save 1D data in dfs0 files
                 if (item.HasValid1D)
-                { item.Flow1D.Save(string.Empty, false); }
+                { newfile.Directory.Create(); item.Flow1D.Save(string.Empty, false); }
                 }
             }
         }
