@@ -162,12 +162,14 @@ namespace DHI.Discharge.Engine
             {
                 if (previous.J != jk.J || previous.K != jk.K)
                 {
-                    // Groups hold at most 8 cells. For example, 19 cells give groups 0, 1 and 2
-                    // with 8, 8 and 3 cells.
+                    // Groups hold at most 8 cells, and each group starts at the last cell of the
+                    // one before so no segment of the line is lost. For example, 19 cells give
+                    // groups 0, 1 and 2 with 8, 8 and 5 cells.
                     if (resultDictionary[i].Count == 8)
                     {
                         i++;
                         resultDictionary.Add(i, new List<JK>());
+                        resultDictionary[i].Add(previous);
                         resultDictionary[i].Add(jk);
                     }
                     else
