@@ -23,6 +23,7 @@ namespace DHI.Discharge.Engine
             // Chooses the point order of the line passed to the tool, which sets the sign of the
             // extracted discharge.
             this._oneDExpected = oneDExpected;
+            this.CanRun = true;
             try
             {
                 _inputDfsuFile = DfsFileFactory.DfsuFileOpen(resultFile.FullName);
@@ -52,6 +53,8 @@ namespace DHI.Discharge.Engine
         /// </summary>
         public void Run(List<DischargeLine> crossSections)
         {
+            if (!CanRun)
+                return;
             foreach (var crossSection in crossSections)
             {
                 if (crossSection == null || !crossSection.IsValid)
