@@ -2,26 +2,20 @@
 // reading the setup with the setup-file stand-in and the data with the dfs stand-in.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using DHI.Generic.MikeZero.DFS;
 using DHI.Generic.MikeZero.DFS.dfsu;
-using DHI.SetupEditorEx.Data;
 
 namespace StandInTools
 {
     internal static class Program
     {
         /// <summary>
-        /// DataExtractionFM.exe &lt;setup&gt;; the log goes beside the setup, under its name.
+        /// DataExtractionFM.exe &lt;setup&gt;.
         /// </summary>
         private static int Main(string[] args)
         {
-            string setup = Path.GetFullPath(args[args.Length - 1]);
-            List<string> log = new List<string>();
-            new DataExtraction(log).Load(setup);
-            File.WriteAllLines(Path.Combine(Path.GetDirectoryName(setup), Path.GetFileNameWithoutExtension(setup) + ".log"), log);
-            return 0;
+            return Tool.Run(args, log => new DataExtraction(log));
         }
     }
 
@@ -30,14 +24,10 @@ namespace StandInTools
     /// whose centre is nearest the segment's middle (a delete value counts as 0): positive where
     /// water crosses from the right of the line to its left.
     /// </summary>
-    internal class DataExtraction : DhiSePfsGlobalBase
+    internal class DataExtraction : Tool
     {
-        private readonly List<string> _log;
-
-        public DataExtraction(List<string> log)
+        public DataExtraction(List<string> log) : base(log, "DataExtractionFM")
         {
-            _log = log;
-            TargetName = "DataExtractionFM";
         }
 
         protected override void ReadData(IntPtr pfsHandle)
@@ -81,14 +71,14 @@ namespace StandInTools
                     }
                     values.Add(new[] { (float)flow });
                 }
-                Dfs0.Write(PfsReadFilename(output, "file_name", 1, 1, string.Empty), new[] { "Discharge" }, mesh.FileInfo.TimeUnit,
+                WriteDfs0(PfsReadFilename(output, "file_name", 1, 1, string.Empty), new[] { "Discharge" }, mesh.FileInfo.TimeUnit,
                     mesh.FileInfo.GetDateTimes()[first], mesh.FileInfo.TimeStep, values);
-                _log.Add("Normal completion");
+                Log.Add("Normal completion");
             }
             catch (Exception e)
             {
-                _log.Add(e.Message);
-                _log.Add("Abnormal completion");
+                Log.Add(e.Message);
+                Log.Add("Abnormal completion");
             }
         }
     }

@@ -3,28 +3,21 @@
 // setup-file stand-in and the data with the dfs stand-in.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using DHI.Generic.MikeZero;
 using DHI.Generic.MikeZero.DFS;
 using DHI.Generic.MikeZero.DFS.dfs123;
-using DHI.SetupEditorEx.Data;
 
 namespace StandInTools
 {
     internal static class Program
     {
         /// <summary>
-        /// ToolboxShell.exe -run &lt;setup&gt;; the log goes beside the setup, under its name.
+        /// ToolboxShell.exe -run &lt;setup&gt;.
         /// </summary>
         private static int Main(string[] args)
         {
-            string setup = Path.GetFullPath(args[args.Length - 1]);
-            List<string> log = new List<string>();
-            new DischargeCalculation(log).Load(setup);
-            new InterpolateTimeSeries(log).Load(setup);
-            File.WriteAllLines(Path.Combine(Path.GetDirectoryName(setup), Path.GetFileNameWithoutExtension(setup) + ".log"), log);
-            return 0;
+            return Tool.Run(args, log => new DischargeCalculation(log), log => new InterpolateTimeSeries(log));
         }
     }
 
@@ -33,14 +26,10 @@ namespace StandInTools
     /// (P*dy - Q*dx) with the two cells' mean fluxes, positive where water crosses from the left of
     /// the cell line to its right. Output items: positive part, negative part, net discharge.
     /// </summary>
-    internal class DischargeCalculation : DhiSePfsGlobalBase
+    internal class DischargeCalculation : Tool
     {
-        private readonly List<string> _log;
-
-        public DischargeCalculation(List<string> log)
+        public DischargeCalculation(List<string> log) : base(log, "M21HD_DischargeCalculation")
         {
-            _log = log;
-            TargetName = "M21HD_DischargeCalculation";
         }
 
         protected override void ReadData(IntPtr pfsHandle)
@@ -50,9 +39,9 @@ namespace StandInTools
             {
                 string input = PfsReadFilename(setup, "InputFileName", 1, 1, string.Empty);
                 string output = PfsReadFilename(setup, "OutputFileName", 1, 1, string.Empty);
-                _log.Add("Setup name: " + PfsReadParam(setup, "Name", 1, 1, string.Empty));
-                _log.Add("Input file: " + input);
-                _log.Add("Output file: " + output);
+                Log.Add("Setup name: " + PfsReadParam(setup, "Name", 1, 1, string.Empty));
+                Log.Add("Input file: " + input);
+                Log.Add("Output file: " + output);
                 try
                 {
                     Dfs2File grid = DfsFileFactory.Dfs2FileOpen(input);
@@ -84,13 +73,13 @@ namespace StandInTools
                         }
                         values.Add(new[] { (float)positive, (float)negative, (float)(positive + negative) });
                     }
-                    Dfs0.Write(output, new[] { "Positive discharge", "Negative discharge", "Discharge" }, grid.FileInfo.TimeUnit,
+                    WriteDfs0(output, new[] { "Positive discharge", "Negative discharge", "Discharge" }, grid.FileInfo.TimeUnit,
                         grid.FileInfo.GetDateTimes()[first], grid.FileInfo.TimeStep, values);
-                    _log.Add("Tool returned OK.");
+                    Log.Add("Tool returned OK.");
                 }
                 catch (Exception)
                 {
-                    _log.Add("Tool returned Error.");
+                    Log.Add("Tool returned Error.");
                 }
             }
         }
@@ -100,14 +89,10 @@ namespace StandInTools
     /// One item of a dfs0 from Start to End every Interval seconds, each value interpolated linearly
     /// in time; outside the input's times the nearest end value.
     /// </summary>
-    internal class InterpolateTimeSeries : DhiSePfsGlobalBase
+    internal class InterpolateTimeSeries : Tool
     {
-        private readonly List<string> _log;
-
-        public InterpolateTimeSeries(List<string> log)
+        public InterpolateTimeSeries(List<string> log) : base(log, "Mz_InterpolateTimeSeries")
         {
-            _log = log;
-            TargetName = "Mz_InterpolateTimeSeries";
         }
 
         protected override void ReadData(IntPtr pfsHandle)
@@ -135,12 +120,12 @@ namespace StandInTools
                     else
                         values.Add(new[] { (float)(data[after - 1] + (data[after] - data[after - 1]) * (time - times[after - 1]).TotalSeconds / (times[after] - times[after - 1]).TotalSeconds) });
                 }
-                Dfs0.Write(PfsReadFilename(setup, "OutputFileName", 1, 1, string.Empty), new[] { input.FileInfo.Items[item - 1] }, eumUnit.eumUsec, start, interval, values);
-                _log.Add("Tool returned OK.");
+                WriteDfs0(PfsReadFilename(setup, "OutputFileName", 1, 1, string.Empty), new[] { input.FileInfo.Items[item - 1] }, eumUnit.eumUsec, start, interval, values);
+                Log.Add("Tool returned OK.");
             }
             catch (Exception)
             {
-                _log.Add("Tool returned Error.");
+                Log.Add("Tool returned Error.");
             }
         }
     }
