@@ -123,16 +123,18 @@ namespace DHI.Discharge.Engine
             _startInfo.UseShellExecute = false;
             _startInfo.CreateNoWindow = true;
             // The flexible-mesh tool takes the setup path directly; the toolbox shell needs the
-            // "-run" switch before it.
+            // "-run" switch before it. Each argument is passed whole, so a path with spaces stays
+            // one argument.
             if (_type == CalculatorType.FM)
             {
                 _startInfo.FileName = Path.Combine(mikeFolder, "DataExtractionFM.exe");
-                _startInfo.Arguments = _calculatorPfs.FullName;
+                _startInfo.ArgumentList.Add(_calculatorPfs.FullName);
             }
             else
             {
                 _startInfo.FileName = Path.Combine(mikeFolder, "ToolboxShell.exe");
-                _startInfo.Arguments = "-run " + _calculatorPfs.FullName;
+                _startInfo.ArgumentList.Add("-run");
+                _startInfo.ArgumentList.Add(_calculatorPfs.FullName);
             }
         }
 
@@ -149,6 +151,10 @@ namespace DHI.Discharge.Engine
                     Process process = new Process();
                     process.StartInfo = _startInfo;
                     process.Start();
+                    // The redirected outputs are read and dropped as they come, so a tool that
+                    // writes much cannot fill the pipe and wait on it.
+                    process.BeginOutputReadLine();
+                    process.BeginErrorReadLine();
                     // Blocks until the tool ends; there is no timeout, so a hanging tool stalls
                     // the whole computation.
                     process.WaitForExit();

@@ -95,6 +95,40 @@ namespace DHI.Discharge.Engine.Tests
             }
         }
 
+        [Fact]
+        public void ToolsGetTheSetupPathWholeAndMayWriteMuchOutput()
+        {
+            using (Scenario run = new Scenario())
+            {
+                run.TwoD("grid.dfs2", 60, 11, s => 2);
+                run.TwoD("flow.dfsu", 60, 11, s => 2, mesh: true);
+                run.Shapes(Scenario.Wkt, Scenario.Line(200, 100, 200, 0));
+                string tools = Environment.GetEnvironmentVariable("DHI_MIKE_2017"), temp = Environment.GetEnvironmentVariable("TMPDIR");
+                Directory.CreateDirectory(run.At("chatty tools"));
+                foreach (string tool in new[] { "ToolboxShell.exe", "DataExtractionFM.exe" })
+                {
+                    File.WriteAllText(run.At("chatty tools/" + tool), "#!/bin/sh\nyes | head -c 300000\nyes | head -c 300000 >&2\nexec '" + Path.Combine(tools, tool) + "' \"$@\"\n");
+                    File.SetUnixFileMode(run.At("chatty tools/" + tool), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+                }
+                Environment.SetEnvironmentVariable("DHI_MIKE_2017", run.At("chatty tools"));
+                Environment.SetEnvironmentVariable("TMPDIR", run.At("temp with spaces"));
+                try
+                {
+                    foreach (string twoD in new[] { "grid.dfs2", "flow.dfsu" })
+                    {
+                        run.Setup(oneD: "", twoD: twoD);
+                        Assert.True(System.Threading.Tasks.Task.Run(run.Run).Wait(TimeSpan.FromSeconds(60)));
+                        Assert.Equal(Scenario.Steps(i => -200), run.Item("L1", "2D discharge"));
+                    }
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("DHI_MIKE_2017", tools);
+                    Environment.SetEnvironmentVariable("TMPDIR", temp);
+                }
+            }
+        }
+
         private class Tolerance : System.Collections.Generic.IEqualityComparer<float>
         {
             public bool Equals(float a, float b) { return Math.Abs(a - b) < 1e-3; }
