@@ -67,8 +67,10 @@ namespace DHI.Discharge.Engine
         private List<string> _setPFS(List<DischargeLine> crossSections)
         {
             List<string> lines = new List<string>();
-            // The names are reset on every build because CleanLogs deletes one log per name.
+            // The names are reset on every build because CleanLogs deletes one log per name, and
+            // the groups of each split line because the merge adds every group it lists.
             _names = new List<string>();
+            _splittedTimseries = new Dictionary<string, List<string>>();
             lines.Add($@"// Created     : 2015-05-21 17:35:29");
             lines.Add($@"// DLL id      : C:\Program Files (x86)\DHI\2016\bin\x64\pfs2004.dll");
             lines.Add($@"// PFS version : Apr 13 2015 19:17:53");
@@ -254,6 +256,8 @@ namespace DHI.Discharge.Engine
             foreach (KeyValuePair<string, List<string>> it in _splittedTimseries)
             {
                 original = new FileInfo(Path.Combine(CalculatorPfs.DirectoryName, it.Key + ".dfs0"));
+                // A merged file from an earlier run is removed, so the merge starts from nothing.
+                original.Delete();
                 mergedTs = new Timeseries(original, Timeseries.TimeseriesType.WillBeInterpolated);
                 foreach (string name in it.Value)
                 {
