@@ -32,17 +32,33 @@ namespace DHI.Discharge.Engine.Tests
         }
 
         [Fact]
+        public void GridCalculatorRunAgainMergesEachGroupOnce()
+        {
+            using (Scenario run = new Scenario())
+            {
+                run.TwoD("grid.dfs2", 60, 11, s => 2);
+                DischargeLine line = new DischargeLine(new FileInfo(run.At("results_L1.dfs0")), new ThinkGeo.MapSuite.Core.Feature(
+                    Scenario.Line(Enumerable.Range(0, 10).SelectMany(k => new[] { 400.0, 10 * k }).ToArray()), null), "", TwoDType.dfs2);
+                GridCalculator calculator = new GridCalculator(Scenario.T0.AddMinutes(2), Scenario.T0.AddMinutes(8), new FileInfo(run.At("grid.dfs2")));
+                calculator.Run(new System.Collections.Generic.List<DischargeLine> { line });
+                calculator.Run(new System.Collections.Generic.List<DischargeLine> { line });
+                Assert.Equal(Scenario.Steps(i => 180), line.Flow2D.Timesteps.Values);
+            }
+        }
+
+        [Fact]
         public void MeshGivesTheLineItsDownstreamDischarge()
         {
             using (Scenario run = new Scenario())
             {
                 run.OneD();
-                run.TwoD("flow.dfsu", 60, 11, s => 1.5f, mesh: true);
+                run.TwoD("flow.dfsu", 30, 21, s => 1.5f, mesh: true);
                 run.Shapes(Scenario.Wkt, Scenario.Line(200, 100, 200, 0));
                 run.Setup(twoD: "flow.dfsu");
                 run.Run();
-                Assert.Equal(Scenario.Steps(i => 150), run.Item("L1", "2D discharge"));
-                Assert.Equal(Scenario.Steps(i => 160 + i), run.Item("L1", "Total discharge"));
+                // The coarser 1D part is resampled from its saved series to the 30 s mesh step.
+                Assert.Equal(Scenario.Steps(i => 150, 4, 16), run.Item("L1", "2D discharge"));
+                Assert.Equal(Scenario.Steps(i => 160 + 0.5f * i, 4, 16), run.Item("L1", "Total discharge"));
             }
         }
 
