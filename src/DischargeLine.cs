@@ -141,6 +141,10 @@ namespace DHI.Discharge.Engine
                     var linea = new LineShape(XS.GetWellKnownBinary());
                     _realLine = linea;
                     break;
+                default:
+                    // Any other shape has no line to work on.
+                    _validInputs = false;
+                    break;
             }
            
         }

@@ -83,6 +83,10 @@ namespace DHI.Discharge.Engine
             lines.Add($@"   NOTES = ''");
             foreach (var xs in crossSections)
             {
+                // A discarded line, such as a multi-part one, may have no polyline to place on the
+                // grid.
+                if (!xs.IsValid)
+                    continue;
                 xs.SetDFS2File(_inputDfs2File);
                 if (xs.HasValid2D)
                 {

@@ -15,13 +15,14 @@ namespace DHI.Discharge.Engine.Tests
             using (Scenario run = new Scenario())
             {
                 run.OneD();
+                run.TwoD("grid.dfs2", 60, 11, s => 2);
                 run.Shapes(null, Scenario.Line(200, 100, 200, 0), Scenario.Line(300, 200, 300, 100),
                     new MultiLineString(new[] { Scenario.Line(700, 100, 700, 0), Scenario.Line(800, 100, 800, 0) }));
-                run.Setup();
+                run.Setup(twoD: "grid.dfs2");
                 run.Run();
                 Assert.True(run.Logged("The feature class projection is not defined"));
-                Assert.True(File.Exists(run.At("results_L1.dfs0")));
-                Assert.True(File.Exists(run.At("results_L2.dfs0")));
+                Assert.Equal(new[] { "Total discharge", "1D discharge", "2D discharge" }, run.Output("L1").Items);
+                Assert.Equal(new[] { "Total discharge", "1D discharge", "2D discharge" }, run.Output("L2").Items);
                 Assert.True(run.Logged("The cross section results_L3.dfs0, which is a multiline feature, is not supported"));
                 Assert.False(File.Exists(run.At("results_L3.dfs0")));
             }
