@@ -352,7 +352,7 @@ namespace DHI.Discharge.Engine
                 SingletonLogger.Instance.Info($@"MESSAGE: line {name} had a point out of the grid ({j} cells on the left). The new line starts at the edge of the dfs2 extent.");
                 j = 0;
             } else if (j >= axis.XCount) {
-                SingletonLogger.Instance.Info($@"MESSAGE: line {name} had a point out of the grid ({axis.XCount - j + 1} cells on the right). The 2D flow for this line will be discarded.");
+                SingletonLogger.Instance.Info($@"MESSAGE: line {name} had a point out of the grid ({j - axis.XCount + 1} cells on the right). The 2D flow for this line will be discarded.");
                 return null;
             }
             int k = (int)(y / axis.Dy + 0.5);
@@ -361,7 +361,7 @@ namespace DHI.Discharge.Engine
                 SingletonLogger.Instance.Info($@"MESSAGE: line {name} had a point out of the grid ({k} cells below). The new line starts at the edge of the dfs2 extent.");
                 k = 0;
             } else if (k >= axis.YCount) {
-                SingletonLogger.Instance.Info($@"MESSAGE: line {name} had a point out of the grid ({axis.YCount - k + 1} cells above). The 2D flow for this  line will be discarded.");
+                SingletonLogger.Instance.Info($@"MESSAGE: line {name} had a point out of the grid ({k - axis.YCount + 1} cells above). The 2D flow for this  line will be discarded.");
                 return null;
             }
             return new JK(j, k);

@@ -63,9 +63,9 @@ namespace DHI.Discharge.Engine
         if (!_twoDInclude)
           return TwoDType.none;
         // The extension is compared in lower case, so ".DFSU" also counts as dfsu.
-        if (_twoDFileName.Extension.ToLower() == DFSU)
+        if (_twoDFileName?.Extension.ToLower() == DFSU)
           return TwoDType.dfsu;
-        else if (_twoDFileName.Extension.ToLower() == DFS2)
+        else if (_twoDFileName?.Extension.ToLower() == DFS2)
           return TwoDType.dfs2;
         // Any other extension, or none, is reported as error rather than throwing.
         return TwoDType.error;

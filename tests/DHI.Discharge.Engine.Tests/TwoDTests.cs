@@ -26,7 +26,7 @@ namespace DHI.Discharge.Engine.Tests
                 Assert.Equal(new[] { "2D discharge" }, run.Output("L1").Items);
                 Assert.Equal(Scenario.Steps(i => -200), run.Item("L1", "2D discharge"));
                 Assert.Equal(Scenario.Steps(i => 180), run.Item("L2", "2D discharge"));
-                Assert.True(run.Logged("line results_L3 had a point out of the grid (-9 cells on the right)"));
+                Assert.True(run.Logged("line results_L3 had a point out of the grid (11 cells on the right)"));
                 Assert.False(File.Exists(run.At("results_L3.dfs0")));
             }
         }
