@@ -30,7 +30,7 @@ namespace DHI.Discharge.Engine
         /// <param name="crossSectionLine"> cross section line which contains polyline data</param>
         public void Run(List<DischargeLine> crossSectionLine)
         {
-            // A load failure is logged but processing carries on, so later steps may run against
+            // A load failure is logged and the 1D part is left out, so no line gets a series from
             // incomplete data.
             IResultData data1d = new ResultData();
             data1d.Connection = Connection.Create(_resultFile.FullName);
@@ -40,6 +40,7 @@ namespace DHI.Discharge.Engine
             if (diag.ErrorCountRecursive > 0)
             {
                 SingletonLogger.Instance.Error("ERROR: result file " + _resultFile.FullName +" could not be loaded ");
+                return;
             }
 
             // One new folder per run, so output from repeated runs under the temp folder does not
