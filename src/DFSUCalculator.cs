@@ -45,6 +45,8 @@ namespace DHI.Discharge.Engine
                 SingletonLogger.Instance.Error("ERROR: Error in setting dates from dfsu file. 2D flow will not be computed. (" + e.Message + ")");
                 this.CanRun = false;
             }
+            // Only the header is used after this, so the file is not kept open.
+            _inputDfsuFile?.Close();
         }
 
         /// <summary>

@@ -31,6 +31,7 @@ namespace DHI.Discharge.Engine
                 {
                     _loadLines();
                 }
+                _layer.Close();
                 // _isLoaded is set only by _loadLines, so a failed check leaves it false and
                 // processing is skipped.
                 if (_isLoaded)

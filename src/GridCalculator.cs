@@ -30,6 +30,8 @@ namespace DHI.Discharge.Engine
             {
                 SingletonLogger.Instance.Error($@"ERROR: Cannot read dfs2 file {resultFile.FullName} ({cannotReadDfs02.Message})");
             }
+            // Only the header is used after this, so the file is not kept open.
+            _inputDfs2File?.Close();
         }
 
         /// <summary>

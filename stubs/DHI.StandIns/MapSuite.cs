@@ -87,6 +87,13 @@ namespace ThinkGeo.MapSuite.Core
         {
         }
 
+        /// <summary>
+        /// Each call reads the file anew, so nothing is held open.
+        /// </summary>
+        public void Close()
+        {
+        }
+
         public ShapeFileType GetShapeFileType()
         {
             return (ShapeFileType)(int)Shapefile.GetShapeType(_path);
