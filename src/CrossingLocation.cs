@@ -106,14 +106,14 @@ namespace DHI.Discharge.Engine
                     }
                 }
 
-                LineShape temp1 = new LineShape();
-                temp1.Vertices.Add(_upstream);
-                temp1.Vertices.Add(_downstream);
+                LineShape reachSegment = new LineShape();
+                reachSegment.Vertices.Add(_upstream);
+                reachSegment.Vertices.Add(_downstream);
 
                 // detect crossing direction
                 for (int j = 0; j < crossSection.Polyline.Vertices.Count() - 1; j++)
                 {
-                    LineShape temp1_1 = new LineShape
+                    LineShape lineSegment = new LineShape
                     {
                         Vertices =
                         {
@@ -121,7 +121,7 @@ namespace DHI.Discharge.Engine
                             crossSection.Polyline.Vertices[j + 1]
                         }
                     };
-                    if (!temp1_1.Intersects(temp1)) continue;
+                    if (!lineSegment.Intersects(reachSegment)) continue;
                     // 2D cross product of the reach segment and the vector to the line's start
                     // vertex: positive means that vertex lies left of the reach direction. For
                     // upstream (0,0), downstream (10,0) and start vertex (5,3): 10*3 - 0*5 = 30 >
@@ -230,7 +230,7 @@ namespace DHI.Discharge.Engine
         /// <summary>
         /// Returns the Q grid point nearest the crossing, or null when the reach has none.
         /// </summary>
-        private IRes1DQGridPoint _getQpts(PointShape points, IRes1DReach reach)
+        private IRes1DQGridPoint _getQpts(PointShape crossingPoint, IRes1DReach reach)
         {
             Dictionary<double, IRes1DGridPoint> dist = new Dictionary<double, IRes1DGridPoint>();
             foreach (IRes1DGridPoint point in reach.GridPoints)
@@ -238,7 +238,7 @@ namespace DHI.Discharge.Engine
                 var q = point as Res1DQGridPoint;
                 if (q == null) continue;
                 PointShape ps = new PointShape(point.X, point.Y);
-                double tempdist = points.GetDistanceTo(ps, GeographyUnit.Meter, DistanceUnit.Meter);
+                double tempdist = crossingPoint.GetDistanceTo(ps, GeographyUnit.Meter, DistanceUnit.Meter);
                 // Distances are keys, so two Q points exactly the same distance away make Add
                 // throw.
                 dist.Add(tempdist, point);

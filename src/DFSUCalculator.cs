@@ -110,7 +110,7 @@ namespace DHI.Discharge.Engine
         /// Builds the setup for exactly one line, so number_of_outputs is fixed at 1 and the
         /// counter i only ever takes the value 1.
         /// </summary>
-        public List<string> _setPFS(DischargeLine crossSections)
+        public List<string> _setPFS(DischargeLine crossSection)
         {
             List<string> pfs = new List<string>();
             pfs.Add("[DataExtractionFM]");
@@ -124,10 +124,10 @@ namespace DHI.Discharge.Engine
             pfs.Add("");
             int i = 1;
 
-            if (crossSections.IsValid && crossSections.Polyline != null)
+            if (crossSection.IsValid && crossSection.Polyline != null)
             {
                 pfs.Add("      [OUTPUT_" + i + "]");
-                pfs.Add("         file_name = |" + crossSections.Name + ".dfs0|");
+                pfs.Add("         file_name = |" + crossSection.Name + ".dfs0|");
                 pfs.Add("\t title = 'TEST'");
                 pfs.Add("\t type = 4 ");
                 pfs.Add("\t format = 0");
@@ -147,9 +147,9 @@ namespace DHI.Discharge.Engine
                 pfs.Add("         input_format = 1");
                 // The line's own projection text wins; the result file's projection is used only
                 // when the line has none.
-                if (crossSections.Projection != string.Empty)
+                if (crossSection.Projection != string.Empty)
                 {
-                    pfs.Add("         coordinate_type = '" + crossSections.Projection + "'");
+                    pfs.Add("         coordinate_type = '" + crossSection.Projection + "'");
                 }
                 else
                 {
@@ -162,9 +162,9 @@ namespace DHI.Discharge.Engine
                 pfs.Add("         EndSect  //  DISCHARGE");
                 pfs.Add("");
                 pfs.Add("         [LINE]");
-                pfs.Add("\t    number_of_points = " + crossSections.Polyline.Vertices.Count);
+                pfs.Add("\t    number_of_points = " + crossSection.Polyline.Vertices.Count);
                 int ptNb = 1;
-                var line = crossSections.Polyline;
+                var line = crossSection.Polyline;
                 // The vertices are reversed in place on the line's own polyline, so every later
                 // user of this line sees the new order.
                 if (!_oneDExpected)

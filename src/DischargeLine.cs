@@ -257,9 +257,9 @@ namespace DHI.Discharge.Engine
                     SingletonLogger.Instance.Info($"MESSAGE No flow was returned for {_outputPath.FullName}");
                 }
             }
-            catch (Exception ex02)
+            catch (Exception ex)
             {
-                SingletonLogger.Instance.Error($"ERROR The 1D and 2D flows could not be merged for {_outputPath.FullName} ({ex02.Message})");
+                SingletonLogger.Instance.Error($"ERROR The 1D and 2D flows could not be merged for {_outputPath.FullName} ({ex.Message})");
                 return;
             }
         }
@@ -326,20 +326,20 @@ namespace DHI.Discharge.Engine
         /// </summary>
         /// <param name="projection">The projection.</param>
         /// <param name="axis">The axis.</param>
-        /// <param name="long1">The long.</param>
+        /// <param name="lon">The longitude.</param>
         /// <param name="lat">The lat.</param>
         /// <returns></returns>
-        private JK _getjkIndexForCoordinate(DHI.Generic.MikeZero.DFS.IDfsProjection projection, IDfsAxisEqD2 axis, double long1, double lat, bool isLatLong)
+        private JK _getjkIndexForCoordinate(DHI.Generic.MikeZero.DFS.IDfsProjection projection, IDfsAxisEqD2 axis, double lon, double lat, bool isLatLong)
         {
             var target = new DHI.Projections.Cartography(projection.WKTString, projection.Longitude, projection.Latitude, projection.Orientation, true);
             double x, y;
             if (isLatLong)
             {
-                target.Geo2Xy(long1, lat, out x, out y);
+                target.Geo2Xy(lon, lat, out x, out y);
             }
             else
             {
-                target.Proj2Xy(long1, lat, out x, out y);
+                target.Proj2Xy(lon, lat, out x, out y);
             }
             // This rounds to the nearest cell index measured from the grid origin. For example, x
             // = 125 with Dx = 50 gives (int)(2.5 + 0.5) = 3.
@@ -422,37 +422,37 @@ namespace DHI.Discharge.Engine
                
                 // Items are added in the order total, 1D, 2D, and the write loop below must keep
                 // this same order.
-                DfsDynamicItemBuilder iBuilder1;
+                DfsDynamicItemBuilder totalItemBuilder;
                 if (total != null)
                 {
-                    iBuilder1 = builder.CreateDynamicItemBuilder();
-                    iBuilder1.Set("Total discharge", DHI.Generic.MikeZero.eumQuantity.Create(DHI.Generic.MikeZero.eumItem.eumIDischarge, DHI.Generic.MikeZero.eumUnit.eumUm3PerSec), DHI.Generic.MikeZero.DFS.DfsSimpleType.Float);
-                    iBuilder1.SetValueType(DataValueType.Instantaneous);
-                    iBuilder1.SetAxis(factory.CreateAxisEqD0());
-                    iBuilder1.SetReferenceCoordinates(1, 2, 3);
-                    builder.AddDynamicItem(iBuilder1.GetDynamicItemInfo());
+                    totalItemBuilder = builder.CreateDynamicItemBuilder();
+                    totalItemBuilder.Set("Total discharge", DHI.Generic.MikeZero.eumQuantity.Create(DHI.Generic.MikeZero.eumItem.eumIDischarge, DHI.Generic.MikeZero.eumUnit.eumUm3PerSec), DHI.Generic.MikeZero.DFS.DfsSimpleType.Float);
+                    totalItemBuilder.SetValueType(DataValueType.Instantaneous);
+                    totalItemBuilder.SetAxis(factory.CreateAxisEqD0());
+                    totalItemBuilder.SetReferenceCoordinates(1, 2, 3);
+                    builder.AddDynamicItem(totalItemBuilder.GetDynamicItemInfo());
                 }
 
-                DfsDynamicItemBuilder iBuilder2;
+                DfsDynamicItemBuilder oneDItemBuilder;
                 if (_valid1D)
                 {
-                    iBuilder2 = builder.CreateDynamicItemBuilder();
-                    iBuilder2.Set("1D discharge", DHI.Generic.MikeZero.eumQuantity.Create(DHI.Generic.MikeZero.eumItem.eumIDischarge, DHI.Generic.MikeZero.eumUnit.eumUm3PerSec), DHI.Generic.MikeZero.DFS.DfsSimpleType.Float);
-                    iBuilder2.SetValueType(DataValueType.Instantaneous);
-                    iBuilder2.SetAxis(factory.CreateAxisEqD0());
-                    iBuilder2.SetReferenceCoordinates(1, 2, 3);
-                    builder.AddDynamicItem(iBuilder2.GetDynamicItemInfo());
+                    oneDItemBuilder = builder.CreateDynamicItemBuilder();
+                    oneDItemBuilder.Set("1D discharge", DHI.Generic.MikeZero.eumQuantity.Create(DHI.Generic.MikeZero.eumItem.eumIDischarge, DHI.Generic.MikeZero.eumUnit.eumUm3PerSec), DHI.Generic.MikeZero.DFS.DfsSimpleType.Float);
+                    oneDItemBuilder.SetValueType(DataValueType.Instantaneous);
+                    oneDItemBuilder.SetAxis(factory.CreateAxisEqD0());
+                    oneDItemBuilder.SetReferenceCoordinates(1, 2, 3);
+                    builder.AddDynamicItem(oneDItemBuilder.GetDynamicItemInfo());
                 }
 
-                DfsDynamicItemBuilder iBuilder3;
+                DfsDynamicItemBuilder twoDItemBuilder;
                 if (_valid2D)
                 {
-                    iBuilder3 = builder.CreateDynamicItemBuilder();
-                    iBuilder3.Set("2D discharge", DHI.Generic.MikeZero.eumQuantity.Create(DHI.Generic.MikeZero.eumItem.eumIDischarge, DHI.Generic.MikeZero.eumUnit.eumUm3PerSec), DHI.Generic.MikeZero.DFS.DfsSimpleType.Float);
-                    iBuilder3.SetValueType(DataValueType.Instantaneous);
-                    iBuilder3.SetAxis(factory.CreateAxisEqD0());
-                    iBuilder3.SetReferenceCoordinates(1, 2, 3);
-                    builder.AddDynamicItem(iBuilder3.GetDynamicItemInfo());
+                    twoDItemBuilder = builder.CreateDynamicItemBuilder();
+                    twoDItemBuilder.Set("2D discharge", DHI.Generic.MikeZero.eumQuantity.Create(DHI.Generic.MikeZero.eumItem.eumIDischarge, DHI.Generic.MikeZero.eumUnit.eumUm3PerSec), DHI.Generic.MikeZero.DFS.DfsSimpleType.Float);
+                    twoDItemBuilder.SetValueType(DataValueType.Instantaneous);
+                    twoDItemBuilder.SetAxis(factory.CreateAxisEqD0());
+                    twoDItemBuilder.SetReferenceCoordinates(1, 2, 3);
+                    builder.AddDynamicItem(twoDItemBuilder.GetDynamicItemInfo());
                 }
 
 
@@ -484,9 +484,9 @@ namespace DHI.Discharge.Engine
                 }
                 outputFile.Close();
             }
-            catch (Exception ex03)
+            catch (Exception ex)
             {
-                SingletonLogger.Instance.Error($"ERROR: Output timeseries could not be saves ({ex03.Message})");
+                SingletonLogger.Instance.Error($"ERROR: Output timeseries could not be saves ({ex.Message})");
             }
         }
     }

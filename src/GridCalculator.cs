@@ -26,9 +26,9 @@ namespace DHI.Discharge.Engine
                 _setDates();
                 CanRun = true;
             }
-            catch (Exception cannotReadDfs02)
+            catch (Exception e)
             {
-                SingletonLogger.Instance.Error($@"ERROR: Cannot read dfs2 file {resultFile.FullName} ({cannotReadDfs02.Message})");
+                SingletonLogger.Instance.Error($@"ERROR: Cannot read dfs2 file {resultFile.FullName} ({e.Message})");
             }
             // Only the header is used after this, so the file is not kept open.
             _inputDfs2File?.Close();

@@ -59,9 +59,9 @@ namespace DHI.Discharge.Engine
                 {
                     SingletonLogger.Instance.Error("ERROR Running engine failed: Do not have enough memory to run the engine.");
                 }
-                catch (Exception outp)
+                catch (Exception e)
                 {
-                    SingletonLogger.Instance.Error("ERROR Running engine failed: " + outp.Message);
+                    SingletonLogger.Instance.Error("ERROR Running engine failed: " + e.Message);
                 }
                 finally
                 {

@@ -69,8 +69,8 @@ namespace DHI.Discharge.Engine
           {
             // Item numbers passed to ReadItemTimeStep are 1-based, so 1 reads the first item and 3
             // the third; only the first value of each step's data is kept.
-            var ada = _dfs0File.ReadItemTimeStep(_itemNb, cnt);
-            _timesteps.Add(dt, (float)ada.Data.GetValue(0));
+            var itemData = _dfs0File.ReadItemTimeStep(_itemNb, cnt);
+            _timesteps.Add(dt, (float)itemData.Data.GetValue(0));
             cnt++;
           }
           _setTimestepUnit();
