@@ -57,7 +57,7 @@ namespace DHI.Discharge.Engine
         /// <summary>
         /// Since the dfs2 files can only admit 8 pixels extraction, a group  of dfs2 cells can be splitted into more then one node. <Full line name, List of nodes> 
         /// </summary>
-        private Dictionary<string, List<string>> _splittedTimseries = new Dictionary<string, List<string>>();
+        private Dictionary<string, List<string>> _splittedTimeseries = new Dictionary<string, List<string>>();
         /// <summary>
         /// List of nodes name after splitting long lines.
         /// </summary>
@@ -72,7 +72,7 @@ namespace DHI.Discharge.Engine
             // The names are reset on every build because CleanLogs deletes one log per name, and
             // the groups of each split line because the merge adds every group it lists.
             _names = new List<string>();
-            _splittedTimseries = new Dictionary<string, List<string>>();
+            _splittedTimeseries = new Dictionary<string, List<string>>();
             lines.Add($@"// Created     : 2015-05-21 17:35:29");
             lines.Add($@"// DLL id      : C:\Program Files (x86)\DHI\2016\bin\x64\pfs2004.dll");
             lines.Add($@"// PFS version : Apr 13 2015 19:17:53");
@@ -103,15 +103,15 @@ namespace DHI.Discharge.Engine
                         {
                             name = xs.Name + "_" + cell.Key.ToString();
                             xs.Splitted = true;
-                            if (_splittedTimseries.Keys.Contains(xs.Name))
+                            if (_splittedTimeseries.Keys.Contains(xs.Name))
                             {
-                                _splittedTimseries[xs.Name].Add(name);
+                                _splittedTimeseries[xs.Name].Add(name);
                             }
                             else
                             {
                                 var names = new List<string>();
                                 names.Add(name);
-                                _splittedTimseries.Add(xs.Name, names);
+                                _splittedTimeseries.Add(xs.Name, names);
                             }
                         }
                         int k = 1;
@@ -259,7 +259,7 @@ namespace DHI.Discharge.Engine
             Timeseries mergedTs;
             FileInfo toBeMerged;
             Timeseries toBeMergedTs;
-            foreach (KeyValuePair<string, List<string>> it in _splittedTimseries)
+            foreach (KeyValuePair<string, List<string>> it in _splittedTimeseries)
             {
                 original = new FileInfo(Path.Combine(CalculatorPfs.DirectoryName, it.Key + ".dfs0"));
                 // A merged file from an earlier run is removed, so the merge starts from nothing.
