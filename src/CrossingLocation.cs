@@ -66,8 +66,7 @@ namespace DHI.Discharge.Engine
             {
                 foreach (PointShape point in points.Points)
                 {
-                    IRes1DQGridPoint temp = _getQpts(point, reach);
-                    crossingList.Add(temp);
+                    crossingList.Add(_getQpts(point, reach));
                 }
             }
 

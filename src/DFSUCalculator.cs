@@ -211,7 +211,7 @@ namespace DHI.Discharge.Engine
             {
                 throw new Exception("Dfsu file has no timesteps.");
             }
-            List<DateTime> rawTimesteps = DfsuUtil.GetDateTimes(_inputDfsuFile).ToList();
+            List<DateTime> rawTimesteps = dates.ToList();
             List<DateTime> startDates = rawTimesteps.Where(e => e <= this.ExtractFrom).ToList();
             if (startDates.Count == 0)
             {

@@ -138,8 +138,7 @@ namespace DHI.Discharge.Engine
                     }
                     break;
                 case WellKnownType.Line:
-                    var linea = new LineShape(XS.GetWellKnownBinary());
-                    _realLine = linea;
+                    _realLine = new LineShape(XS.GetWellKnownBinary());
                     break;
                 default:
                     // Any other shape has no line to work on.

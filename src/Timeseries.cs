@@ -200,10 +200,9 @@ namespace DHI.Discharge.Engine
         {
           foreach (var v in _timesteps.Values)
           {
-            var value = (float)v;
             // Here step times come from the equidistant axis and only the values are written, in
             // key order.
-            file.WriteItemTimeStepNext(0, new[] { value });
+            file.WriteItemTimeStepNext(0, new[] { v });
           }//single precision floating point number (float)
         }
         _setTimestepUnit();
@@ -290,7 +289,7 @@ namespace DHI.Discharge.Engine
     {
       // The end bound gets one extra second, so a key up to one second after 'to' is still kept;
       // e.g. to = 12:00:00 also keeps 12:00:00.8.
-      _timesteps = _timesteps.Where(e => e.Key.CompareTo(to.AddSeconds(1)) <= 0).Where(e => e.Key.CompareTo(from) >= 0).ToList().ToDictionary(e => e.Key, e => e.Value); ;
+      _timesteps = _timesteps.Where(e => e.Key.CompareTo(to.AddSeconds(1)) <= 0).Where(e => e.Key.CompareTo(from) >= 0).ToDictionary(e => e.Key, e => e.Value);
     }
     
     /// When merge is needed. 
