@@ -4,7 +4,7 @@ using Xunit;
 namespace DHI.Discharge.Engine.Tests
 {
     /// <summary>
-    /// Job 3: the input setup file.
+    /// Reading the input setup file.
     /// </summary>
     public class InputTests
     {

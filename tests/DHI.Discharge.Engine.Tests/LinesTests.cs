@@ -5,7 +5,7 @@ using Xunit;
 namespace DHI.Discharge.Engine.Tests
 {
     /// <summary>
-    /// Job 4: the cross-section lines.
+    /// Loading the cross-section lines.
     /// </summary>
     public class LinesTests
     {

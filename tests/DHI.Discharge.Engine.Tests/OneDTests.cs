@@ -4,7 +4,7 @@ using Xunit;
 namespace DHI.Discharge.Engine.Tests
 {
     /// <summary>
-    /// Jobs 5 and 8 with a 1D result alone.
+    /// 1D discharge, and its output with a 1D result alone.
     /// </summary>
     public class OneDTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 namespace DHI.Discharge.Engine.Tests
 {
     /// <summary>
-    /// Jobs 1 and 2: the engine started as a user starts it.
+    /// The engine started as a user starts it.
     /// </summary>
     public class ProgramTests
     {

@@ -6,8 +6,8 @@ using Xunit;
 namespace DHI.Discharge.Engine.Tests
 {
     /// <summary>
-    /// Jobs 6, 7 and 8 with a 2D result: the tools in DHI_MIKE_2017 are started as the calculators
-    /// start them.
+    /// 2D discharge from a grid or a mesh, and its total with 1D: the tools in DHI_MIKE_2017 are
+    /// started as the calculators start them.
     /// </summary>
     public class TwoDTests
     {
